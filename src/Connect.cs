@@ -25,6 +25,20 @@ namespace AddIn
 			
 		}
 	    /// <summary>
+	    /// Keeps the host and registers the add-in's one command with its state and click handlers.
+	    /// </summary>
+	    public void OnConnection(object application, Extensibility.ext_ConnectMode connectMode, object addInInst, ref Array custom)
+        {
+            mmApplication = (Mindjet.MindManager.Interop.Application)application;
+            addInInstance = addInInst;
+            InstallDir = System.IO.Path.GetDirectoryName(typeof(Connect).Assembly.Location) + System.IO.Path.DirectorySeparatorChar;
+            mmCommand = mmApplication.Commands.Add("Examplesoft.2WayXLS.MM9.AddIn", "Export");
+            mmCommand.Caption = "2Way XLS";
+            mmCommand.ToolTip = "Export the map to Excel and keep both in step";
+            mmCommand.UpdateState += new ICommandEvents_UpdateStateEventHandler(mmCommand_UpdateState);
+            mmCommand.Click += new ICommandEvents_ClickEventHandler(mmCommand_Click);
+        }
+	    /// <summary>
 	    /// References are dropped so the host's COM objects can be released after unload.
 	    /// </summary>
 	    public void OnDisconnection(Extensibility.ext_DisconnectMode disconnectMode, ref Array custom)
