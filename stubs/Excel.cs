@@ -320,6 +320,16 @@ namespace Microsoft.Office.Interop.Excel
         internal int ColumnCount { get { return column2 - column1 + 1; } }
         private bool IsCell { get { return row1 == row2 && column1 == column2; } }
 
+        private Cell StoredCell
+        {
+            get
+            {
+                Cell cell;
+                sheet.CellStore.TryGetValue(Tuple.Create(row1, column1), out cell);
+                return cell;
+            }
+        }
+
         private Cell FirstCell
         {
             get
@@ -341,11 +351,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public object Value2
         {
-            get
-            {
-                Cell cell;
-                return sheet.CellStore.TryGetValue(Tuple.Create(row1, column1), out cell) ? cell.Value : null;
-            }
+            get { return StoredCell == null ? null : StoredCell.Value; }
             set
             {
                 object stored = value;
@@ -371,13 +377,13 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public object Formula
         {
-            get { return FirstCell.Formula ?? Convert.ToString(Value2, CultureInfo.InvariantCulture); }
+            get { return (StoredCell == null ? null : StoredCell.Formula) ?? Convert.ToString(Value2, CultureInfo.InvariantCulture); }
             set { FirstCell.Formula = (string)value; }
         }
 
         public Interior Interior { get { return IsCell ? FirstCell.Interior : interior; } }
         public Font Font { get { return IsCell ? FirstCell.Font : font; } }
-        public Comment Comment { get { return FirstCell.Comment; } }
+        public Comment Comment { get { return StoredCell == null ? null : StoredCell.Comment; } }
 
         /// <summary>
         /// 1 for a row in no group, one more for each group around it.
