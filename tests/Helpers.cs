@@ -69,6 +69,20 @@ namespace AddIn.Tests
     }
 
     /// <summary>
+    /// Closes the forms that a test leaves open.
+    /// </summary>
+    public abstract class FormsTest : IDisposable
+    {
+        public void Dispose()
+        {
+            foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+            {
+                form.Dispose();
+            }
+        }
+    }
+
+    /// <summary>
     /// Drives the add-in's forms through their own private handlers.
     /// </summary>
     static class Ui

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Windows.Forms;
 using Mindjet.MindManager.Interop;
 using Application = Mindjet.MindManager.Interop.Application;
 using Xunit;
@@ -11,16 +10,8 @@ namespace AddIn.Tests
     /// <summary>
     /// The rules and error paths that the jobs rest on.
     /// </summary>
-    public class RuleTests : IDisposable
+    public class RuleTests : FormsTest
     {
-        public void Dispose()
-        {
-            foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
-            {
-                form.Dispose();
-            }
-        }
-
         [Theory]
         [InlineData(25, "Z")]
         [InlineData(27, "AB")]
