@@ -182,6 +182,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal Dictionary<Tuple<int, int>, Cell> CellStore = new Dictionary<Tuple<int, int>, Cell>();
         internal Dictionary<int, int> OutlineLevels = new Dictionary<int, int>();
+        internal Dictionary<int, double> RowHeights = new Dictionary<int, double>();
         private Workbook workbook;
         private string name;
         private ScrollBars scrollBars;
@@ -277,7 +278,6 @@ namespace Microsoft.Office.Interop.Excel
         private Font font = new Font();
         public Borders Borders = new Borders();
         public object ColumnWidth;
-        public object RowHeight;
         public object NumberFormat;
         public object HorizontalAlignment;
         public FormatConditions FormatConditions = new FormatConditions();
@@ -381,6 +381,25 @@ namespace Microsoft.Office.Interop.Excel
             set { FirstCell.Formula = (string)value; }
         }
 
+        /// <summary>
+        /// Kept for each row; a row never given a height has Excel's default of 15 points.
+        /// </summary>
+        public object RowHeight
+        {
+            get
+            {
+                double height;
+                return sheet.RowHeights.TryGetValue(row1, out height) ? height : 15.0;
+            }
+            set
+            {
+                for (int row = row1; row <= row2; row++)
+                {
+                    sheet.RowHeights[row] = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                }
+            }
+        }
+
         public Interior Interior { get { return IsCell ? FirstCell.Interior : interior; } }
         public Font Font { get { return IsCell ? FirstCell.Font : font; } }
         public Comment Comment { get { return StoredCell == null ? null : StoredCell.Comment; } }
@@ -410,8 +429,15 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
+        /// <summary>
+        /// As in Excel, ungrouping rows that are in no group fails.
+        /// </summary>
         public object Ungroup()
         {
+            if (Enumerable.Range(row1, row2 - row1 + 1).All(row => !sheet.OutlineLevels.ContainsKey(row) || sheet.OutlineLevels[row] == 0))
+            {
+                throw new InvalidOperationException("Ungroup method of Range class failed");
+            }
             ChangeOutline(-1);
             return true;
         }
@@ -424,6 +450,19 @@ namespace Microsoft.Office.Interop.Excel
                 sheet.OutlineLevels.TryGetValue(row, out level);
                 sheet.OutlineLevels[row] = Math.Max(0, level + step);
             }
+        }
+
+        /// <summary>
+        /// Empties the block's cells of values and formulas and keeps their formats.
+        /// </summary>
+        public object ClearContents()
+        {
+            foreach (Cell cell in sheet.CellStore.Where(c => c.Key.Item1 >= row1 && c.Key.Item1 <= row2 && c.Key.Item2 >= column1 && c.Key.Item2 <= column2).Select(c => c.Value))
+            {
+                cell.Value = null;
+                cell.Formula = null;
+            }
+            return true;
         }
 
         /// <summary>
@@ -538,6 +577,7 @@ namespace Microsoft.Office.Interop.Excel
     public class Tab
     {
         public object Color;
+        public object ColorIndex;
     }
 
     public class Outline
@@ -558,6 +598,7 @@ namespace Microsoft.Office.Interop.Excel
         public ScrollBar Add(double Left, double Top, double Width, double Height)
         {
             ScrollBar scrollBar = new ScrollBar(sheet);
+            scrollBar.Top = Top;
             Add(scrollBar);
             return scrollBar;
         }
@@ -571,6 +612,7 @@ namespace Microsoft.Office.Interop.Excel
         private Worksheet sheet;
         private string linkedCell;
         private double value;
+        public double Top;
         public double Height;
         public double Width;
         public double Max;
