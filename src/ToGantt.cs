@@ -78,14 +78,16 @@ namespace AddIn
             // project-sheet formulas refer to, so renaming it breaks those links.
             xlGanttSheet = xlWorkbook.Worksheets.Add(Type.Missing, xlProjectsheet, Type.Missing, Type.Missing);
             xlGanttSheet.Name = "Gantt Chart";
-            xlGanttSheet.Tab.Color = 3;
+            xlGanttSheet.Tab.ColorIndex = 3;
             xlButtons = xlGanttSheet.ScrollBars();
             xlCharts = xlGanttSheet.ChartObjects();
 
-            Excel.Range xlRangeAll1 = xlGanttSheet.get_Range("A1", "A" + TotalRows);
+            Excel.Range xlRangeAll1 = xlGanttSheet.get_Range("A1", "A3");
             // The rows are fixed in height so the per-row scrollbars, placed at (Row + 3) * 11.25
-            // points, line up with the chart bars.
+            // points, line up with the chart bars and their task rows: the three header rows take
+            // 45 points, where the plot area starts, and each task row 11.25.
             xlRangeAll1.RowHeight = 15;
+            xlGanttSheet.get_Range("A4", "A" + (TotalRows + 3)).RowHeight = 11.25;
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace AddIn
 
         private MINDJET.Document mmDocument;
         /// <summary>
-        /// Ranges grouped during Fill; Clear ungroups each one before the next Fill.
+        /// Ranges grouped during the last Fill; Clear ungroups each one before the next Fill.
         /// </summary>
         private ArrayList OutlineRanges = new ArrayList();
         private frmProgress ProgressForm = null;
@@ -84,6 +84,9 @@ namespace AddIn
             MTopicTitle = mmDocument.CentralTopic.Text;
             xlProjectsheet.Cells[1, 1].Value2 = MTopicTitle;
             xlProjectsheet.Cells[1, 1].Font.Bold = true;
+            // The dates are gathered afresh on each fill, so an Update sees only the map's dates.
+            this.minDate = DateTime.MinValue;
+            this.maxDate = DateTime.MinValue;
             // Recursion starts at level 1 with row count 0, so the first topic lands on sheet row
             // 4 (count + 3).
             prevRow = this.GenerateTopics(mmDocument.CentralTopic, 1, prevRow);
@@ -199,9 +202,10 @@ namespace AddIn
                         }
                         else
                         {
-                            // A new tag gets the next palette index, starting at 5; the resulting
-                            // RGB colour is read back and stored so repeat tags reuse it.
-                            int colorIdx = this.Resources.Count + 5; 
+                            // A new tag gets the next palette index, from 5 to 56 and then round
+                            // again; the resulting RGB colour is read back and stored so repeat
+                            // tags reuse it.
+                            int colorIdx = this.Resources.Count % 52 + 5; 
                             xlProjectsheet.Cells[RowNumber + 3, 7].Interior.ColorIndex = colorIdx;
                             saveColor = xlProjectsheet.Cells[RowNumber + 3, 7].Interior.Color;
                             this.Resources.Add(tag, saveColor);
@@ -261,9 +265,9 @@ namespace AddIn
             this.ProgressForm.SetStatus("Creating project sheet");
             this.xlProjectsheet = (EXCEL.Worksheet)xlWorkbook.Sheets[1];
             this.xlProjectsheet.Name = "Project";
-            this.xlProjectsheet.Cells.Font.FontStyle = "Verdana";
+            this.xlProjectsheet.Cells.Font.Name = "Verdana";
             this.xlProjectsheet.Cells.Font.Size = 8;
-            this.xlProjectsheet.Tab.Color = 2;
+            this.xlProjectsheet.Tab.ColorIndex = 2;
             // Set headers
             xlProjectsheet.Cells[3, "A"].Value2 = "Task";
             xlProjectsheet.Cells[3, "A"].ColumnWidth = "32.29";
@@ -299,14 +303,18 @@ namespace AddIn
 
         private void Clear()
         {
-            // Covers columns A to H of the previous fill's data rows.
-            EXCEL.Range Range1 = xlProjectsheet.get_Range("A4",("H" + (this.TotalRows + 3)));
-            // Delete all rows
-            Range1.Rows.Delete(EXCEL.XlDirection.xlUp);
-            // Ungroup all outline ranges
+            // Ungroup all outline ranges, while their rows are still there, and forget them
             foreach (EXCEL.Range item in OutlineRanges)
             {
                 item.Ungroup();
+            }
+            OutlineRanges.Clear();
+            // Covers columns A to H of the previous fill's data rows.
+            EXCEL.Range Range1 = xlProjectsheet.get_Range("A4",("H" + (this.TotalRows + 3)));
+            // Delete all rows; a fill that wrote none left nothing to delete.
+            if (this.TotalRows > 0)
+            {
+                Range1.Rows.Delete(EXCEL.XlDirection.xlUp);
             }
         }
 

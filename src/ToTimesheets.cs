@@ -13,7 +13,8 @@ namespace AddIn
     /// </summary>
     public class ToTimesheets
     {
-        Hashtable Timesheets = new Hashtable();
+        // Keyed without regard to case, as Excel compares sheet names.
+        Hashtable Timesheets = new Hashtable(StringComparer.OrdinalIgnoreCase);
         Workbook xlWorkbook;
         Worksheet xlProjectSheet;
         int TotalRows;
@@ -90,11 +91,11 @@ namespace AddIn
             ProgressForm.SetStatus("Creating timesheets");
             ProgressForm.SetSubMax(TotalRows);
 
-            // The span in days divided by 30 gives whole months, e.g. 95 days gives 3, which
-            // yields four month columns because the header loop is inclusive.
-            int NumberOfMonths = MaxDate.Subtract(MinDate).Days;
-            MonthCount = NumberOfMonths / 30;
-            // An unset date or a span under 30 days still gets one month count, so the column
+            // The span in calendar months, e.g. 31 January to 30 April gives 3, which yields four
+            // month columns because the header loop is inclusive.
+            int NumberOfMonths = (MaxDate.Year - MinDate.Year) * 12 + MaxDate.Month - MinDate.Month;
+            MonthCount = NumberOfMonths;
+            // An unset date or a span within one month still gets one month count, so the column
             // layout never collapses.
             if (MonthCount < 1 || MinDate == DateTime.MinValue || MaxDate == DateTime.MinValue)
             {
@@ -113,14 +114,14 @@ namespace AddIn
                 ResourceString = Convert.ToString(CurrentCell.Value2);
 		
                 // A cell may list several resources separated by commas, and a "-" entry means no
-                // one is assigned.
+                // one is assigned; an empty entry, from a doubled or trailing comma, names no one.
                 if (ResourceString != "")
                 {
                     foreach (string ResourceName in ResourceString.Split(','))
                     {
                         string ResourceNameString = ResourceName;
                         ResourceNameString = ResourceNameString.Trim();
-                        if (ResourceNameString != "-")
+                        if (ResourceNameString != "-" && ResourceNameString != "")
                         {
                             AddTaskToTimesheet(ResourceNameString, i);
                         }
@@ -159,7 +160,7 @@ namespace AddIn
             Range SecondCell = (Range)CurrentTimesheetWorsheet.Cells[1, 2];
             SecondCell.Value2 = ResourceNameString;
             SecondCell.ColumnWidth = "11.57";
-            CurrentTimesheetWorsheet.Cells.Font.FontStyle = "Verdana";
+            CurrentTimesheetWorsheet.Cells.Font.Name = "Verdana";
             CurrentTimesheetWorsheet.Cells.Font.Size = 8;
             ((Range)CurrentTimesheetWorsheet.Rows[1, Missing.Value]).Interior.ColorIndex = 36;
             ((Range)CurrentTimesheetWorsheet.Rows[1, Missing.Value]).Font.Bold = true; 						
@@ -168,25 +169,6 @@ namespace AddIn
             ((Range)CurrentTimesheetWorsheet.Rows[2, Missing.Value]).Font.Bold = true; 				
             ((Range)CurrentTimesheetWorsheet.Rows[2, Missing.Value]).RowHeight = 20;
             ((Range)CurrentTimesheetWorsheet.Cells[2, 1]).Value2 = "Task";
-
-            // Month headers fill columns C onward, one per month from MinDate; with MonthCount 3
-            // they fill C to F.
-            for (int DateProgress = 0; DateProgress <= MonthCount; DateProgress++)
-            {
-                DateTime Month = MinDate.AddMonths(DateProgress);
-                string CurrentMonth = Month.ToString("MMM");
-                ((Range)CurrentTimesheetWorsheet.Cells[2, DateProgress + 3]).Value2 = CurrentMonth;
-                ((Range)CurrentTimesheetWorsheet.Cells[2, DateProgress + 3]).ColumnWidth = "3.00";
-            }
-
-            ((Range) CurrentTimesheetWorsheet.Cells[2, MonthCount + 4]).Value2 = "Total"; 
-            ((Range)CurrentTimesheetWorsheet.Cells[1, MonthCount + 4]).ColumnWidth = "5.50";
-
-            ((Range) CurrentTimesheetWorsheet.Cells[2, MonthCount + 5]).Value2 = "Budget"; 
-            ((Range)CurrentTimesheetWorsheet.Cells[1, MonthCount + 5]).ColumnWidth = "5.50";
-
-            ((Range) CurrentTimesheetWorsheet.Cells[2, MonthCount + 6]).Value2 = "Due date";
-            ((Range)CurrentTimesheetWorsheet.Cells[1, MonthCount + 6]).ColumnWidth = "10.00";
 
             CurrentTimesheet.xlWorksheet = CurrentTimesheetWorsheet;
             // The key must match the one AddTaskToTimesheet checks, which is why both sides clean
@@ -226,8 +208,7 @@ namespace AddIn
 	
             Range TaskName = xlProjectSheet.get_Range("A" + (CurrentRow + 4).ToString(),
                                                "A" + (CurrentRow + 4).ToString()); 
-            // This throws if the task name cell is empty, since Value2 is then null.
-            string TaskNameString = TaskName.Value2.ToString();
+            string TaskNameString = Convert.ToString(TaskName.Value2);
             ProgressForm.SetSubStatus("Adding '" + TaskNameString + "' for " + Resource);
             // The cells are formulas pointing back to the Project row, so edits to task names,
             // budgets or dates flow through without a re-export.
@@ -261,6 +242,26 @@ namespace AddIn
         {
             Worksheet CurrentTimesheetWorsheet = CurrentTimesheet.xlWorksheet;
             int RowCount = CurrentTimesheet.RowCount;
+
+            // Month headers fill columns C onward, one per month from MinDate; with MonthCount 3
+            // they fill C to F. They are written here, after the tasks, so that an Update gives
+            // the sheets that already exist the new layout too.
+            for (int DateProgress = 0; DateProgress <= MonthCount; DateProgress++)
+            {
+                DateTime Month = MinDate.AddMonths(DateProgress);
+                string CurrentMonth = Month.ToString("MMM");
+                ((Range)CurrentTimesheetWorsheet.Cells[2, DateProgress + 3]).Value2 = CurrentMonth;
+                ((Range)CurrentTimesheetWorsheet.Cells[2, DateProgress + 3]).ColumnWidth = "3.00";
+            }
+
+            ((Range) CurrentTimesheetWorsheet.Cells[2, MonthCount + 4]).Value2 = "Total"; 
+            ((Range)CurrentTimesheetWorsheet.Cells[1, MonthCount + 4]).ColumnWidth = "5.50";
+
+            ((Range) CurrentTimesheetWorsheet.Cells[2, MonthCount + 5]).Value2 = "Budget"; 
+            ((Range)CurrentTimesheetWorsheet.Cells[1, MonthCount + 5]).ColumnWidth = "5.50";
+
+            ((Range) CurrentTimesheetWorsheet.Cells[2, MonthCount + 6]).Value2 = "Due date";
+            ((Range)CurrentTimesheetWorsheet.Cells[1, MonthCount + 6]).ColumnWidth = "10.00";
 	
             ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, 1]).Value2 = "Total";
             ((Range)CurrentTimesheetWorsheet.Rows[RowCount + 3, Missing.Value]).Interior.ColorIndex = 36;
@@ -289,10 +290,12 @@ namespace AddIn
         {
             Worksheet CurrentTimesheetWorsheet = CurrentTimesheet.xlWorksheet;
             int RowCount = CurrentTimesheet.RowCount;
-            // The cleared block ends at column O whatever MonthCount is, and RowCount + 4 takes in
-            // the Total and Present date rows written by FinalizeTimesheet.
-            Range RangeToClean = CurrentTimesheetWorsheet.get_Range("A3", "O" + (RowCount + 4));
+            // The cleared block ends at the Due date column of the layout being replaced, and
+            // RowCount + 4 takes in the Total and Present date rows written by FinalizeTimesheet.
+            Range RangeToClean = CurrentTimesheetWorsheet.get_Range("A3", lib.ColumnLetter(MonthCount + 5) + (RowCount + 4));
             RangeToClean.Rows.Delete(XlDirection.xlUp);
+            // Its month and total headers go too; FinalizeTimesheet writes the new ones.
+            CurrentTimesheetWorsheet.get_Range("C2", lib.ColumnLetter(MonthCount + 5) + "2").ClearContents();
             // Resetting to zero lets DeleteOldTimesheets spot sheets that receive no task on the
             // next Create.
             CurrentTimesheet.RowCount = 0;
@@ -316,7 +319,7 @@ namespace AddIn
         /// </summary>
         private void DeleteOldTimesheets()
         {
-            Hashtable NewTimesheets = new Hashtable();
+            Hashtable NewTimesheets = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
             //Checks old timesheets, if empty then delete.  If not add it to the new timesheets
             foreach (DictionaryEntry CurrentEntry in Timesheets)

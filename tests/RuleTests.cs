@@ -62,7 +62,8 @@ namespace AddIn.Tests
         [Fact]
         public void AFailedExportShowsItsMessageAndEndsTheSession()
         {
-            Application application = Map.Open(Map.Topic("Plan", "", Map.Topic("", "Resources=Ann")));
+            // A timesheet cannot take the Project sheet's name, whatever its case.
+            Application application = Map.Open(Map.Topic("Plan", "", Map.Topic("Test", "Resources=project")));
             System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
 
             string message = Ui.Dialogs(() => Ui.Export(application, false, true)).Single();
