@@ -60,9 +60,9 @@ namespace AddIn
                 }
 
 				//Base formatting
-				this.xlProjectsheet.Cells.Font.FontStyle = "Verdana";
+				this.xlProjectsheet.Cells.Font.Name = "Verdana";
 				this.xlProjectsheet.Cells.Font.Size = 8;
-                this.xlProjectsheet.Tab.Color = 2;
+                this.xlProjectsheet.Tab.ColorIndex = 2;
 				
 				//Sheet headers formatting
 				this.xlProjectsheet.Cells[3, "A"].Value2 = "Task";
@@ -328,9 +328,9 @@ namespace AddIn
 						else
 						{
 							// Colour indexes start at 5 and go up by one for each new first
-							// resource, for example 5, 6, 7 for the first three; nothing caps
-							// them, so very many distinct resources would run past the palette.
-							ItemResources = this.Resources.Count + ResourcesOffset;
+							// resource, for example 5, 6, 7 for the first three; after 56, the
+							// palette's last, they start at 5 again.
+							ItemResources = this.Resources.Count % 52 + ResourcesOffset;
 							this.Resources.Add(TrimmedResource, ItemResources);
 						}
 

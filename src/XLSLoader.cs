@@ -17,6 +17,8 @@ namespace AddIn
         /// </summary>
         public XLSLoader(string InstallDir, Mindjet.MindManager.Interop.Application applicationObject)
         {
+            FileStream XLS = null;
+            FileStream TMS = null;
             try
             {
                 OpenFileDialog OpenDialog = new OpenFileDialog();
@@ -27,7 +29,7 @@ namespace AddIn
 
                 if (OpenDialog.ShowDialog() == DialogResult.OK)
                 {
-                    FileStream XLS = File.OpenRead(OpenDialog.FileName);
+                    XLS = File.OpenRead(OpenDialog.FileName);
                     XmlTextReader XLSDoc = new XmlTextReader(XLS);
                     // A null resolver stops the reader from fetching external DTDs or entities
                     // named in the picked file.
@@ -36,7 +38,7 @@ namespace AddIn
                     XPathDocument XPExcelDoc = new XPathDocument(XLSDoc);
                     // InstallDir is joined by plain concatenation, so it must already end with a
                     // path separator.
-                    FileStream TMS = File.OpenRead(InstallDir + "import_excelmatrix.xsl");
+                    TMS = File.OpenRead(InstallDir + "import_excelmatrix.xsl");
                     XmlTextReader TMSDoc = new XmlTextReader(TMS);
 
                     XslCompiledTransform myXslTrans = new XslCompiledTransform();
@@ -60,6 +62,12 @@ namespace AddIn
             {
                 String debug = e.Message;
                 MessageBox.Show(debug, "aHa!XLS Import");
+            }
+            finally
+            {
+                // A failed import must not leave the picked file or the stylesheet locked.
+                if (XLS != null) XLS.Close();
+                if (TMS != null) TMS.Close();
             }
         }
     }
