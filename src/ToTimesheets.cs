@@ -93,8 +93,7 @@ namespace AddIn
 
             // The span in calendar months, e.g. 31 January to 30 April gives 3, which yields four
             // month columns because the header loop is inclusive.
-            int NumberOfMonths = (MaxDate.Year - MinDate.Year) * 12 + MaxDate.Month - MinDate.Month;
-            MonthCount = NumberOfMonths;
+            MonthCount = (MaxDate.Year - MinDate.Year) * 12 + MaxDate.Month - MinDate.Month;
             // An unset date or a span within one month still gets one month count, so the column
             // layout never collapses.
             if (MonthCount < 1 || MinDate == DateTime.MinValue || MaxDate == DateTime.MinValue)
