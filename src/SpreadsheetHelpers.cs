@@ -5,7 +5,7 @@ using Excel=Microsoft.Office.Interop.Excel;
 
 namespace AddIn
 {
-	public static class lib
+	public static class SpreadsheetHelpers
 	{
 		//Ref to gets Minimum date
 		public static DateTime MinimumDate = new DateTime(1899, 12, 30, 12, 0, 0);

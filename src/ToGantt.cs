@@ -116,9 +116,9 @@ namespace AddIn
                 Int32 Days = (Int32)Math.Ceiling(TimeSpan1.TotalDays);
 
                 // Scrollbars and back-links are only made for rows with both dates after
-                // lib.MinimumDate. Empty cells convert to an OADate of 0, which would otherwise
-                // give a bar at the very start of the date system.
-                if (DateStart > lib.MinimumDate && DateFinish > lib.MinimumDate)
+                // SpreadsheetHelpers.MinimumDate. Empty cells convert to an OADate of 0, which would
+                // otherwise give a bar at the very start of the date system.
+                if (DateStart > SpreadsheetHelpers.MinimumDate && DateFinish > SpreadsheetHelpers.MinimumDate)
                 {
                     // ---------------------------------------------------------------------
                     // The actual 2 scrollbars side by side
@@ -159,7 +159,7 @@ namespace AddIn
 
                 // ------------------------------------------------------------------------
                 // Place Gantt chart start and finish dates in the project sheet columns
-                if (DateStart > lib.MinimumDate && DateFinish > lib.MinimumDate)
+                if (DateStart > SpreadsheetHelpers.MinimumDate && DateFinish > SpreadsheetHelpers.MinimumDate)
                 {
                     ((Excel.Range)xlProjectsheet.Cells[(Row + 3), 2]).Formula = "='Gantt Chart'!$B$" + (Row + 3);               // Start Gantt
                     ((Excel.Range)xlProjectsheet.Cells[(Row + 3), 3]).Formula = "='Gantt Chart'!$F$" + (Row + 3);               // Finish Gantt

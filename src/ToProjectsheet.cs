@@ -149,9 +149,9 @@ namespace AddIn
                     if (TopicLevel < 3) {
                         xlProjectsheet.Cells[RowNumber + 3, 1].Font.Bold = true;
                     }
-                    // Dates at or below lib.MinimumDate count as unset and are written as 0, which
-                    // the B and C number format then shows as "-".
-                    if (StartDate > lib.MinimumDate)
+                    // Dates at or below SpreadsheetHelpers.MinimumDate count as unset and are written
+                    // as 0, which the B and C number format then shows as "-".
+                    if (StartDate > SpreadsheetHelpers.MinimumDate)
                     {
                         xlProjectsheet.Cells[RowNumber + 3, 2].Value2 = StartDate;
                         if ((StartDate < this.minDate) || (this.minDate == DateTime.MinValue))
@@ -163,7 +163,7 @@ namespace AddIn
                     {
                         xlProjectsheet.Cells[RowNumber + 3, 2].Value2 = 0;
                     }
-                    if (DueDate > lib.MinimumDate)
+                    if (DueDate > SpreadsheetHelpers.MinimumDate)
                     {
                         xlProjectsheet.Cells[RowNumber + 3, 3].Value2 = DueDate;
                         if ((DueDate > this.maxDate) || (this.maxDate == DateTime.MinValue))
@@ -194,7 +194,7 @@ namespace AddIn
                     }
                     if (Resources != "")
                     {
-                        String tag = lib.GetResourceTaskManager(Resources);
+                        String tag = SpreadsheetHelpers.GetResourceTaskManager(Resources);
                         object saveColor;
                         if (this.Resources.ContainsKey(tag))
                         {

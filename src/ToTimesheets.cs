@@ -217,7 +217,7 @@ namespace AddIn
             
             ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 4]).Formula =
                 "=SUM(C" + (RowCount + 3).ToString() + ":" +
-                lib.ColumnLetter((MonthCount + 2)) + (RowCount + 3).ToString() + ")";
+                SpreadsheetHelpers.ColumnLetter((MonthCount + 2)) + (RowCount + 3).ToString() + ")";
 
             string BudgetFormula = "=Project!F" + (CurrentRow + 4).ToString();
             ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 5]).Formula = BudgetFormula; 
@@ -266,11 +266,11 @@ namespace AddIn
             ((Range)CurrentTimesheetWorsheet.Rows[RowCount + 3, Missing.Value]).Interior.ColorIndex = 36;
             ((Range)CurrentTimesheetWorsheet.Rows[RowCount + 3, Missing.Value]).Font.Bold = true; 
 
-            ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 4]).Formula = "=SUM(" + lib.ColumnLetter(MonthCount + 3) +
-                                                   "3:" + lib.ColumnLetter(MonthCount + 3) +
+            ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 4]).Formula = "=SUM(" + SpreadsheetHelpers.ColumnLetter(MonthCount + 3) +
+                                                   "3:" + SpreadsheetHelpers.ColumnLetter(MonthCount + 3) +
                                                    (RowCount + 2).ToString() + ")";	
-            ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 5]).Formula = "=SUM(" + lib.ColumnLetter(MonthCount + 4) +
-                                                   "3:" + lib.ColumnLetter(MonthCount + 4) +
+            ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 5]).Formula = "=SUM(" + SpreadsheetHelpers.ColumnLetter(MonthCount + 4) +
+                                                   "3:" + SpreadsheetHelpers.ColumnLetter(MonthCount + 4) +
                                                    (RowCount + 2).ToString() + ")";	
 
             ((Range)CurrentTimesheet.xlWorksheet.Cells[RowCount + 4, 1]).Value2 = "Present date";
@@ -281,7 +281,7 @@ namespace AddIn
 
             // The border stops at the Budget column, so the Due date column is left without
             // borders.
-            CurrentTimesheetWorsheet.get_Range("A2", lib.ColumnLetter((MonthCount + 5)) +
+            CurrentTimesheetWorsheet.get_Range("A2", SpreadsheetHelpers.ColumnLetter((MonthCount + 5)) +
                                                   (RowCount + 3).ToString()).Cells.Borders.LineStyle = 1;	
         }
 
@@ -291,10 +291,10 @@ namespace AddIn
             int RowCount = CurrentTimesheet.RowCount;
             // The cleared block ends at the Due date column of the layout being replaced, and
             // RowCount + 4 takes in the Total and Present date rows written by FinalizeTimesheet.
-            Range RangeToClean = CurrentTimesheetWorsheet.get_Range("A3", lib.ColumnLetter(MonthCount + 5) + (RowCount + 4));
+            Range RangeToClean = CurrentTimesheetWorsheet.get_Range("A3", SpreadsheetHelpers.ColumnLetter(MonthCount + 5) + (RowCount + 4));
             RangeToClean.Rows.Delete(XlDirection.xlUp);
             // Its month and total headers go too; FinalizeTimesheet writes the new ones.
-            CurrentTimesheetWorsheet.get_Range("C2", lib.ColumnLetter(MonthCount + 5) + "2").ClearContents();
+            CurrentTimesheetWorsheet.get_Range("C2", SpreadsheetHelpers.ColumnLetter(MonthCount + 5) + "2").ClearContents();
             // Resetting to zero lets DeleteOldTimesheets spot sheets that receive no task on the
             // next Create.
             CurrentTimesheet.RowCount = 0;

@@ -51,16 +51,16 @@ namespace AddIn
                     ProgressForm.SetSubStatus("Processing topic '" + Title + "'");
                     Range = (EXCEL.Range)xlProjectsheet.Cells[(int)i,(int)2];
                     // Convert.ToInt64 rounds the serial date to a whole day, so a time of day in
-                    // the cell is dropped; 0 or blank is not above lib.MinimumDate and leaves the
-                    // topic's date as it was.
+                    // the cell is dropped; 0 or blank is not above SpreadsheetHelpers.MinimumDate and
+                    // leaves the topic's date as it was.
                     StartDate = DateTime.FromOADate(Convert.ToInt64(Range.Value2));
-                    if ((StartDate > lib.MinimumDate) && (StartDate != mmUpdateTopic.Task.StartDate))
+                    if ((StartDate > SpreadsheetHelpers.MinimumDate) && (StartDate != mmUpdateTopic.Task.StartDate))
                     {
                         mmUpdateTopic.Task.StartDate = StartDate;
                     }
                     Range = (EXCEL.Range)xlProjectsheet.Cells[(int)i,(int)3];
                     DueDate = DateTime.FromOADate(Convert.ToInt64(Range.Value2));
-                    if ((DueDate > lib.MinimumDate) && (DueDate != mmUpdateTopic.Task.DueDate))
+                    if ((DueDate > SpreadsheetHelpers.MinimumDate) && (DueDate != mmUpdateTopic.Task.DueDate))
                     {
                         mmUpdateTopic.Task.DueDate = DueDate;
                     }

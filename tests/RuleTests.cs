@@ -17,7 +17,7 @@ namespace AddIn.Tests
         [InlineData(27, "AB")]
         public void ColumnLetterTakesAZeroBasedIndex(int column, string letters)
         {
-            Assert.Equal(letters, lib.ColumnLetter(column));
+            Assert.Equal(letters, SpreadsheetHelpers.ColumnLetter(column));
         }
 
         [Theory]
@@ -25,7 +25,7 @@ namespace AddIn.Tests
         [InlineData(",Ann", ",Ann")]
         public void ResourceTaskManagerIsTheTextBeforeTheFirstComma(string resources, string manager)
         {
-            Assert.Equal(manager, lib.GetResourceTaskManager(resources));
+            Assert.Equal(manager, SpreadsheetHelpers.GetResourceTaskManager(resources));
         }
 
         [Fact]
