@@ -33,7 +33,7 @@ namespace AddIn
 		private Excel.Worksheet xlProjectsheet;
 		private int TotalRows;
 		private	Hashtable Resources;
-		private ToProjectsheet ToExcelStart;
+		private ToProjectsheet ToProjectsheetStart;
 		private ToGantt ToGanttStart;
 		private ToTimesheets ToTimesheetsStart;
 		private System.ComponentModel.IContainer components;
@@ -91,19 +91,19 @@ namespace AddIn
 			try
 			{
 			
-				ToExcelStart = new ToProjectsheet(mmDocument, ProgressForm);
-				ToExcelStart.Export();
+				ToProjectsheetStart = new ToProjectsheet(mmDocument, ProgressForm);
+				ToProjectsheetStart.Export();
 				// Results are copied out because the Gantt, timesheet and map updates take them as
 				// arguments.
-				xlApplication = ToExcelStart.xlApplication;
-				xlWorkbook = ToExcelStart.xlWorkbook;
-				xlProjectsheet = ToExcelStart.xlProjectsheet;
-				MinDate = ToExcelStart.minDate;
-				MaxDate = ToExcelStart.maxDate;
-				TotalRows = ToExcelStart.TotalRows;
-				Resources = ToExcelStart.Resources;
+				xlApplication = ToProjectsheetStart.xlApplication;
+				xlWorkbook = ToProjectsheetStart.xlWorkbook;
+				xlProjectsheet = ToProjectsheetStart.xlProjectsheet;
+				MinDate = ToProjectsheetStart.minDate;
+				MaxDate = ToProjectsheetStart.maxDate;
+				TotalRows = ToProjectsheetStart.TotalRows;
+				Resources = ToProjectsheetStart.Resources;
 
-				if (this.GenerateGantt == true && ToExcelStart.AllowGantt == true)
+				if (this.GenerateGantt == true && ToProjectsheetStart.AllowGantt == true)
 				{
 					ToGanttStart = new ToGantt(xlWorkbook, xlProjectsheet, ProgressForm);
 					ToGanttStart.Export(MinDate, MaxDate, TotalRows);
@@ -144,13 +144,13 @@ namespace AddIn
 			try
 			{
 				// Reuses the exporters created by ToExcel, which must have succeeded first.
-				ToExcelStart.Update();
-				MinDate = ToExcelStart.minDate;
-				MaxDate = ToExcelStart.maxDate;
-				TotalRows = ToExcelStart.TotalRows;
-				Resources = ToExcelStart.Resources;
+				ToProjectsheetStart.Update();
+				MinDate = ToProjectsheetStart.minDate;
+				MaxDate = ToProjectsheetStart.maxDate;
+				TotalRows = ToProjectsheetStart.TotalRows;
+				Resources = ToProjectsheetStart.Resources;
 
-				if (this.GenerateGantt == true && ToExcelStart.AllowGantt ==true )
+				if (this.GenerateGantt == true && ToProjectsheetStart.AllowGantt ==true )
 				{
 					ToGanttStart.Update(MinDate, MaxDate, TotalRows);
 				}
