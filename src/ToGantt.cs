@@ -312,18 +312,18 @@ namespace AddIn
                 Excel.Axis xlAxisCategory2 = (Excel.Axis)xlChart1.Axes(Excel.XlAxisType.xlCategory, Excel.XlAxisGroup.xlSecondary);
                 Excel.Axis xlAxisValue2 = (Excel.Axis)xlChart1.Axes(Excel.XlAxisType.xlValue, Excel.XlAxisGroup.xlSecondary);
 
-                Excel.Axis xlAxisValue1 = (Excel.Axis)xlChart1.Axes(Excel.XlAxisType.xlCategory, Excel.XlAxisGroup.xlPrimary);
-                Excel.Axis xlAxisCategory1 = (Excel.Axis)xlChart1.Axes(Excel.XlAxisType.xlValue, Excel.XlAxisGroup.xlPrimary);
+                Excel.Axis xlAxisCategory1 = (Excel.Axis)xlChart1.Axes(Excel.XlAxisType.xlCategory, Excel.XlAxisGroup.xlPrimary);
+                Excel.Axis xlAxisValue1 = (Excel.Axis)xlChart1.Axes(Excel.XlAxisType.xlValue, Excel.XlAxisGroup.xlPrimary);
 
                 // The primary axis crossing is moved to maximum before the secondary axes are
                 // deleted, then reset to automatic. This keeps the category axis in place through
                 // the deletion.
-                xlAxisValue1.Crosses = Excel.XlAxisCrosses.xlAxisCrossesMaximum;
+                xlAxisCategory1.Crosses = Excel.XlAxisCrosses.xlAxisCrossesMaximum;
 
                 xlAxisCategory2.Delete();
                 xlAxisValue2.Delete();
 
-                xlAxisValue1.Crosses = Excel.XlAxisCrosses.xlAxisCrossesAutomatic;
+                xlAxisCategory1.Crosses = Excel.XlAxisCrosses.xlAxisCrossesAutomatic;
 
                 ((Excel.Axis)xlChart1.Axes(Excel.XlAxisType.xlCategory, Excel.XlAxisGroup.xlPrimary)).TickLabelSpacing = 1;
             }
