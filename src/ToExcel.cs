@@ -222,7 +222,7 @@ namespace AddIn
 				}
 
 				//Get the current topic
-				Topic CurrentTopic = (Topic)mmParentTopic.AllSubTopics[i];
+				Topic CurrentTopic = mmParentTopic.AllSubTopics[i];
 
 				//Check if the topic is filtered
 				if(!(CurrentTopic.Filtered))

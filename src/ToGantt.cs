@@ -150,8 +150,8 @@ namespace AddIn
                 // ---------------------------------------------------------------------
                 // Fill in formulae columns and columns required to plot the chart
                 ((Excel.Range)xlGanttSheet.Cells[Row + 3, 1]).Formula = "=Project!A" + (Row + 3);                               // Project Task
-                ((Excel.Range)xlGanttSheet.Cells[Row + 3, 13]).Value2 = (Double)DateStart.ToOADate();                           // Start
-                ((Excel.Range)xlGanttSheet.Cells[Row + 3, 5]).Value2 = (Double)DateFinish.ToOADate();                           // Finish
+                ((Excel.Range)xlGanttSheet.Cells[Row + 3, 13]).Value2 = DateStart.ToOADate();                                   // Start
+                ((Excel.Range)xlGanttSheet.Cells[Row + 3, 5]).Value2 = DateFinish.ToOADate();                                   // Finish
                 ((Excel.Range)xlGanttSheet.Cells[Row + 3, 10]).Value2 = Days;                                                   // Days
                 ((Excel.Range)xlGanttSheet.Cells[Row + 3, 4]).Formula = "=$J" + (Row + 3) + "+$L" + (Row + 3) + "-5000";        // Duration (adjusted)
                 ((Excel.Range)xlGanttSheet.Cells[Row + 3, 2]).Formula = "=$M" + (Row + 3) + "-$L" + (Row + 3) + "+$P4";         // Start (adjusted)

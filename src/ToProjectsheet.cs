@@ -139,7 +139,7 @@ namespace AddIn
                     Note = mmActiveTopic.Notes.Text;
                     Guid = mmActiveTopic.Guid;
                     this.ProgressForm.SetSubStatus("Processing topic '" + mmActiveTopic.Text + "'");
-                    xlProjectsheet.Cells[RowNumber+3, 1].Value2 = (string)Title;
+                    xlProjectsheet.Cells[RowNumber+3, 1].Value2 = Title;
                     if (TopicLevel == 1)
                     {
                         xlProjectsheet.Cells[RowNumber + 3, 1].Font.ColorIndex = 5;
@@ -211,7 +211,7 @@ namespace AddIn
                             this.Resources.Add(tag, saveColor);
                         }
                         xlProjectsheet.Cells[RowNumber + 3, 7].Interior.Color = saveColor;
-                    xlProjectsheet.Cells[RowNumber + 3, 7].Value2 = (string)Resources;
+                    xlProjectsheet.Cells[RowNumber + 3, 7].Value2 = Resources;
                     }
                     else
                     {
@@ -221,7 +221,7 @@ namespace AddIn
                     // The Guid goes in column H in white text so it stays hidden on a white fill;
                     // UpdateMM reads it to find the topic.
                     xlProjectsheet.Cells[RowNumber + 3, 8].Font.ColorIndex = 2;
-                    xlProjectsheet.Cells[RowNumber + 3, 8].Value2 = (string)Guid;             
+                    xlProjectsheet.Cells[RowNumber + 3, 8].Value2 = Guid;             
                 }
                 // Children are visited even when the parent is filtered, so visible descendants of
                 // a filtered topic still get rows.
@@ -337,7 +337,7 @@ namespace AddIn
             {
                 this.ProgressForm.SetSubStep();
                 this.ProgressForm.SetSubStatus("Processing row " + (i-3) + " of " + this.TotalRows);
-                Range1 = xlProjectsheet.Cells[(int)i,(int) 4].FormatConditions.Add(EXCEL.XlFormatConditionType.xlCellValue, EXCEL.XlFormatConditionOperator.xlEqual, 100, 100);
+                Range1 = xlProjectsheet.Cells[i, 4].FormatConditions.Add(EXCEL.XlFormatConditionType.xlCellValue, EXCEL.XlFormatConditionOperator.xlEqual, 100, 100);
                 Range1.Interior.ColorIndex = 4;
             }
         }

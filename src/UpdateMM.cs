@@ -38,18 +38,18 @@ namespace AddIn
             {
                 ProgressForm.SetStep();
                 // get Guid for each row
-                Guid = xlProjectsheet.Cells[(int)i, (int)8].Value2.ToString();
+                Guid = xlProjectsheet.Cells[i, 8].Value2.ToString();
                 // get Topic, if exists, with specified Guid, return object if exists or null if not
                 mmUpdateTopic = (MINDJET.Topic)mmDocument.Range(MINDJET.MmRange.mmRangeAllTopics, true).FindByGuid(Guid);            
                 if (mmUpdateTopic != null) //process existing topics
                 {
-                    Title = xlProjectsheet.Cells[(int)i, (int)1].Value2.ToString();
+                    Title = xlProjectsheet.Cells[i, 1].Value2.ToString();
                     if (mmUpdateTopic.Text != Title)
                     {
-                        mmUpdateTopic.Text = (string)Title;
+                        mmUpdateTopic.Text = Title;
                     }
                     ProgressForm.SetSubStatus("Processing topic '" + Title + "'");
-                    Range = (EXCEL.Range)xlProjectsheet.Cells[(int)i,(int)2];
+                    Range = (EXCEL.Range)xlProjectsheet.Cells[i, 2];
                     // Convert.ToInt64 rounds the serial date to a whole day, so a time of day in
                     // the cell is dropped; 0 or blank is not above SpreadsheetHelpers.MinimumDate and
                     // leaves the topic's date as it was.
@@ -58,13 +58,13 @@ namespace AddIn
                     {
                         mmUpdateTopic.Task.StartDate = StartDate;
                     }
-                    Range = (EXCEL.Range)xlProjectsheet.Cells[(int)i,(int)3];
+                    Range = (EXCEL.Range)xlProjectsheet.Cells[i, 3];
                     DueDate = DateTime.FromOADate(Convert.ToInt64(Range.Value2));
                     if ((DueDate > SpreadsheetHelpers.MinimumDate) && (DueDate != mmUpdateTopic.Task.DueDate))
                     {
                         mmUpdateTopic.Task.DueDate = DueDate;
                     }
-                    Range = (EXCEL.Range)xlProjectsheet.Cells[(int)i,(int)4];
+                    Range = (EXCEL.Range)xlProjectsheet.Cells[i, 4];
                     Complete = Convert.ToInt32(Range.Value2);
                     if (Complete != mmUpdateTopic.Task.Complete)
                     {
@@ -80,7 +80,7 @@ namespace AddIn
                                 mmUpdateTopic.Task.Complete = Complete;
                             }
                     }
-                    Range = (EXCEL.Range)xlProjectsheet.Cells[(int)i,(int)5];
+                    Range = (EXCEL.Range)xlProjectsheet.Cells[i, 5];
                     Priority = Convert.ToInt32(Range.Value2);
                     // Values 1 to 9 map to P1 to P9; anything else, blank included, clears the
                     // priority.
@@ -111,13 +111,13 @@ namespace AddIn
                     {//Priority isn't matching, so update MindManager
                         mmUpdateTopic.Task.Priority = (MINDJET.MmTaskPriority)Priority;
                     }
-                    Range = (EXCEL.Range)xlProjectsheet.Cells[(int)i, (int)6];
+                    Range = (EXCEL.Range)xlProjectsheet.Cells[i, 6];
                     durationInHours = Convert.ToInt32(Range.Value2);
                     if (durationInHours != mmUpdateTopic.Task.DurationInHours)
                     { //durationInHours isn't matching, so update MindManager
                         mmUpdateTopic.Task.DurationInHours = durationInHours;
                     }
-                    Range = (EXCEL.Range)xlProjectsheet.Cells[(int)i,(int)7];
+                    Range = (EXCEL.Range)xlProjectsheet.Cells[i, 7];
                     Resources = Convert.ToString(Range.Value2);
                     // An emptied resource cell is reset to "-" on a white fill so it reads like an
                     // exported empty row.
