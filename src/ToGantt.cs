@@ -290,7 +290,6 @@ namespace AddIn
 
             // This scrollbar is linked to P4, which every row's start formula adds, so it shifts
             // the whole plan at once. 5000 is neutral.
-            Excel.ScrollBars xlButtons = xlGanttSheet.ScrollBars();
             Excel.ScrollBar xlButton1 = xlButtons.Add(0, 15, 22.5, 11.25);
             xlButton1.Height = 15;
             xlButton1.Width = 45;

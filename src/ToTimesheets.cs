@@ -118,8 +118,7 @@ namespace AddIn
                 {
                     foreach (string ResourceName in ResourceString.Split(','))
                     {
-                        string ResourceNameString = ResourceName;
-                        ResourceNameString = ResourceNameString.Trim();
+                        string ResourceNameString = ResourceName.Trim();
                         if (ResourceNameString != "-" && ResourceNameString != "")
                         {
                             AddTaskToTimesheet(ResourceNameString, i);
@@ -222,8 +221,6 @@ namespace AddIn
             string BudgetFormula = "=Project!F" + (CurrentRow + 4).ToString();
             ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 5]).Formula = BudgetFormula; 
             
-            Range TaskFinish = xlProjectSheet.get_Range("C" + (CurrentRow + 4).ToString(), 
-                                                     "C" + (CurrentRow + 4).ToString());
             string DueDateFormula = "=Project!C" + (CurrentRow + 4).ToString();
             ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 6]).Formula = DueDateFormula;
             ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 3, MonthCount + 6]).NumberFormat = "dd-mmm-yyyy;-;-;@";

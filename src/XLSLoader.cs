@@ -60,8 +60,7 @@ namespace AddIn
             }
             catch (Exception e)
             {
-                String debug = e.Message;
-                MessageBox.Show(debug, "aHa!XLS Import");
+                MessageBox.Show(e.Message, "aHa!XLS Import");
             }
             finally
             {
