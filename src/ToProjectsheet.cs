@@ -320,7 +320,7 @@ namespace AddIn
 
         private void Format()
         {
-            EXCEL.FormatCondition Range1;
+            EXCEL.FormatCondition Condition;
             this.ProgressForm.SetStep();
             this.ProgressForm.SetStatus("Formatting project sheet (1/2)");
             // Every range here covers rows 4 to TotalRows + 3, the same span Fill wrote.
@@ -337,8 +337,8 @@ namespace AddIn
             {
                 this.ProgressForm.SetSubStep();
                 this.ProgressForm.SetSubStatus("Processing row " + (i-3) + " of " + this.TotalRows);
-                Range1 = xlProjectsheet.Cells[i, 4].FormatConditions.Add(EXCEL.XlFormatConditionType.xlCellValue, EXCEL.XlFormatConditionOperator.xlEqual, 100, 100);
-                Range1.Interior.ColorIndex = 4;
+                Condition = xlProjectsheet.Cells[i, 4].FormatConditions.Add(EXCEL.XlFormatConditionType.xlCellValue, EXCEL.XlFormatConditionOperator.xlEqual, 100, 100);
+                Condition.Interior.ColorIndex = 4;
             }
         }
 

@@ -276,8 +276,7 @@ namespace AddIn
             
             ((Range)CurrentTimesheetWorsheet.Cells[RowCount + 4, 2]).Formula = "=TODAY()";	
 
-            // The border stops at the Budget column, so the Due date column is left without
-            // borders.
+            // ColumnLetter counts from zero, so the border runs to the Due date column.
             CurrentTimesheetWorsheet.get_Range("A2", SpreadsheetHelpers.ColumnLetter((MonthCount + 5)) +
                                                   (RowCount + 3).ToString()).Cells.Borders.LineStyle = 1;	
         }
@@ -357,7 +356,7 @@ namespace AddIn
         #endregion
 
         /// <summary>
-        /// Cleans a recouece name of invalid characters.
+        /// Cleans a resource name of invalid characters.
         /// </summary>
         /// <param name="ResourceName">The resource name to sanitise.</param>
         /// <returns>The sanitised resource name.</returns>
